@@ -153,9 +153,9 @@ namespace ralletia
         private bool _bTimer1Err;
         public bool IsCodeUpdated = false;
         public bool SetVerifyCode = false;
-        public VerifyCodeState VerifyCodeStateClearTimer1 = VerifyCodeState.BEFORE_INPUT;
+        public VerifyCodeState VerifyCodeStateClearTimer1 = VerifyCodeState.Initial;
         public int ClearTimer1 = 0;
-        public VerifyCodeState VerifyCodeStateClearTimer2 = VerifyCodeState.BEFORE_INPUT;
+        public VerifyCodeState VerifyCodeStateClearTimer2 = VerifyCodeState.Initial;
         public int ClearTimer2 = 0;
 
         public ushort[] CtVerifyCode = new ushort[4];

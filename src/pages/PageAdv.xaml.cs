@@ -505,17 +505,17 @@ namespace ralletia.pages
 
         private void BtnClearEncryptTimer1_Click(object sender, RoutedEventArgs e)
         {
-            // A new code is taken only from the Idle state. While a previous request is in
+            // A new code is taken only from the Initial state. While a previous request is in
             // WaitforWriteDone, clicks are ignored, so the stored code is not overwritten
             // mid-write.
-            if (VerifyCodeState.Idle == MainWindow.ls.VerifyCodeStateClearTimer1)
+            if (VerifyCodeState.Initial == MainWindow.ls.VerifyCodeStateClearTimer1)
             {
                 WriteVerify wv = new WriteVerify();
                 bool dialogResult = true;
                 if (dialogResult == wv.ShowDialog())
                 {
                     Array.Copy(wv.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer1, 0, MainWindow.ls.VerifyCodeClearTimer1.Length);
-                    // Moving out of Idle blocks further dialogs until the state returns to Idle.
+                    // Moving out of Initial blocks further dialogs until the state returns to Initial.
                     MainWindow.ls.VerifyCodeStateClearTimer1 = VerifyCodeState.WaitforWriteDone;
                 }
             }
@@ -523,9 +523,9 @@ namespace ralletia.pages
 
         private void BtnClearEncryptTimer2_Click(object sender, RoutedEventArgs e)
         {
-            // This uses the same Idle gate as timer 1, with its own state and code buffer so the
+            // This uses the same Initial gate as timer 1, with its own state and code buffer so the
             // two requests stay independent.
-            if (VerifyCodeState.Idle == MainWindow.ls.VerifyCodeStateClearTimer2)
+            if (VerifyCodeState.Initial == MainWindow.ls.VerifyCodeStateClearTimer2)
             {
                 WriteVerify wv = new WriteVerify();
                 bool dialogResult = true;

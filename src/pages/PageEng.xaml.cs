@@ -285,35 +285,35 @@ namespace ralletia.pages
         }
 
         /// <summary>
-        /// The motor commands below are ignored without any message unless m_muSet is SET_OFF.
+        /// The motor commands below are ignored without any message unless m_muSet is muIdle.
         /// </summary>
         private void BtnMoveF_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.m_muSet == MOTOR_SET.SET_OFF)
+            if (MainWindow.m_muSet == MoveUpdate.muIdle)
                 MainWindow.ls.BMoveF = true;
         }
 
         private void BtnMoveB_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.m_muSet == MOTOR_SET.SET_OFF)
+            if (MainWindow.m_muSet == MoveUpdate.muIdle)
                 MainWindow.ls.BMoveB = true;
         }
 
         private void BtnMotorZero_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.m_muSet == MOTOR_SET.SET_OFF)
+            if (MainWindow.m_muSet == MoveUpdate.muIdle)
                 MainWindow.ls.BMotorZero = true;
         }
 
         private void BtnMicroMoveSetP_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.m_muSet == MOTOR_SET.SET_OFF)
+            if (MainWindow.m_muSet == MoveUpdate.muIdle)
                 MainWindow.ls.BMicroMoveF = true;
         }
 
         private void BtnMicroMoveSetN_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.m_muSet == MOTOR_SET.SET_OFF)
+            if (MainWindow.m_muSet == MoveUpdate.muIdle)
                 MainWindow.ls.BMicroMoveB = true;
         }
 
@@ -388,12 +388,12 @@ namespace ralletia.pages
         }
 
         /// <summary>
-        /// A new code is asked for only while the state is None. Once it is WaitforWriteDone,
+        /// A new code is asked for only while the state is Initial. Once it is WaitforWriteDone,
         /// further clicks do nothing. The state changes only if the dialog returns true.
         /// </summary>
         private void BtnClearEncryptTimer1_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.ls.VerifyCodeStateClearTimer1 == VerifyCodeState.None)
+            if (MainWindow.ls.VerifyCodeStateClearTimer1 == VerifyCodeState.Initial)
             {
                 WriteVerify winFtr = new WriteVerify();
                 if (winFtr.ShowDialog() == true)
@@ -409,7 +409,7 @@ namespace ralletia.pages
         /// </summary>
         private void BtnClearEncryptTimer2_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.ls.VerifyCodeStateClearTimer2 == VerifyCodeState.None)
+            if (MainWindow.ls.VerifyCodeStateClearTimer2 == VerifyCodeState.Initial)
             {
                 WriteVerify winFtr = new WriteVerify();
                 if (winFtr.ShowDialog() == true)
