@@ -804,6 +804,79 @@ namespace ralletia
             get { return _nStartupStep; }
             set { this.SetProperty(ref this._nStartupStep, value, "StartupStep"); }
         }
+
+        public DataQueue DQ = new DataQueue();
+        public event Action RequestChanged;
+        public event Action SingleMoveChanged;
+
+        private bool _bRequestSt00;
+        public bool bRequestSt00
+        {
+            get { return _bRequestSt00; }
+            set
+            {
+                if (this.SetProperty(ref this._bRequestSt00, value, "bRequestSt00"))
+                    RequestChanged?.Invoke();
+            }
+        }
+        private bool _bRequestSt01;
+        public bool bRequestSt01
+        {
+            get { return _bRequestSt01; }
+            set
+            {
+                if (this.SetProperty(ref this._bRequestSt01, value, "bRequestSt01"))
+                    RequestChanged?.Invoke();
+            }
+        }
+        private string _strRequestPC;
+        public string RequestPC
+        {
+            get { return _strRequestPC; }
+            set
+            {
+                if (this.SetProperty(ref this._strRequestPC, value, "RequestPC"))
+                    RequestChanged?.Invoke();
+            }
+        }
+        private string _strRequestMS;
+        public string RequestMS
+        {
+            get { return _strRequestMS; }
+            set
+            {
+                if (this.SetProperty(ref this._strRequestMS, value, "RequestMS"))
+                    RequestChanged?.Invoke();
+            }
+        }
+        private bool _bSingleMoveEnable;
+        public bool bSingleMoveEnable
+        {
+            get { return _bSingleMoveEnable; }
+            set { this.SetProperty(ref this._bSingleMoveEnable, value, "bSingleMoveEnable"); }
+        }
+        private bool _bSingleMoveBusy;
+        public bool bSingleMoveBusy
+        {
+            get { return _bSingleMoveBusy; }
+            set
+            {
+                if (this.SetProperty(ref this._bSingleMoveBusy, value, "bSingleMoveBusy"))
+                    SingleMoveChanged?.Invoke();
+            }
+        }
+        private MainWindow.MoveSpeedLevel _smStep;
+        public MainWindow.MoveSpeedLevel SMStep
+        {
+            get { return _smStep; }
+            set { this.SetProperty(ref this._smStep, value, "SMStep"); }
+        }
+        private ushort _uSMAD;
+        public ushort SMAD
+        {
+            get { return _uSMAD; }
+            set { this.SetProperty(ref this._uSMAD, value, "SMAD"); }
+        }
         public void SaveParam()
         {
             XDocument doc = new XDocument();

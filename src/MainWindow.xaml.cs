@@ -76,4 +76,11 @@ namespace ralletia
         muSet = 1,
         muReset = 2,
     }
+
+    // 系统状态 SysSte
+    public static class SYSTEM_STE
+    {
+        public const ushort PREPARE_OVER = 4;   // 准备完成
+        public const ushort SHUTDOWNING = 6;    // 关机中 (5 运行)
+    }
 }

@@ -5,6 +5,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace ralletia.pages
 {
@@ -48,6 +49,11 @@ namespace ralletia.pages
                 txtRequestMS.Text = "Guraded by " + MainWindow.ls.RequestMS;
                 txtRequestMS.Foreground = GetSolidColorBrush("#ffff00");
             }
+        }
+
+        private SolidColorBrush GetSolidColorBrush(string strColor)
+        {
+            return new SolidColorBrush((Color)ColorConverter.ConvertFromString(strColor));
         }
 
         private void BtnPCRequest_Click(object sender, RoutedEventArgs e)

@@ -1,0 +1,31 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Threading;
+
+namespace ralletia
+{
+    /// <summary>
+    /// 跨线程修改时, 在创建它的线程的 SynchronizationContext 上发出通知
+    /// </summary>
+    public class AsyncObservableCollection<T> : ObservableCollection<T>
+    {
+        private readonly SynchronizationContext _context = SynchronizationContext.Current;
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (_context == null || SynchronizationContext.Current == _context)
+                base.OnCollectionChanged(e);
+            else
+                _context.Send(_ => base.OnCollectionChanged(e), null);
+        }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (_context == null || SynchronizationContext.Current == _context)
+                base.OnPropertyChanged(e);
+            else
+                _context.Send(_ => base.OnPropertyChanged(e), null);
+        }
+    }
+}
