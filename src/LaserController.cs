@@ -1,6 +1,12 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace ralletia
@@ -927,6 +933,167 @@ namespace ralletia
                 PwdSu = "987654";
             }
         }
+
+        #region 通讯
+        private static readonly string[] AlarmNames =
+        {
+            "Xl1TempL", "Xl1TempH", "Xl2TempL", "Xl2TempH", "LhTempL", "LhTempH", "EnmlTempL", "EnmlTempH",
+            "LdTempL", "LdTempH", "InterLockOpenErr", "AlmTimer1", "AlmTimer2", "Timer1Err", "Timer2Err",
+            "MotorSta0", "MotorSta1", "MotorSta2", "MotorSta3", "MotorSta4", "MotorSta5", "MotorSta6",
+            "MotorSta7", "MotorSta8", "MotorSta9", "MotorSta10", "MotorSta11", "MotorSta12",
+        };
+        private static readonly Regex PairPattern = new Regex("<([^=<>]+)=([^<>]*)>");
+        private TcpClient _tcpClient;
+        private StreamReader _srReply;
+        private StreamWriter _swSend;
+
+        /// <summary>
+        /// 一次通讯: 发出标志与 DQ 中的命令, 再读取全部数值; 失败时返回 null, 下次重连
+        /// </summary>
+        public string Exchange(string strIp, int nPort)
+        {
+            QueueFlags();
+            try
+            {
+                if (_tcpClient == null)
+                {
+                    _tcpClient = new TcpClient(strIp, nPort) { ReceiveTimeout = 1000 };
+                    _srReply = new StreamReader(_tcpClient.GetStream(), Encoding.UTF8);
+                    _swSend = new StreamWriter(_tcpClient.GetStream(), new UTF8Encoding(false)) { NewLine = "\n" };
+                }
+                foreach (string strLine in DQ.Take())
+                {
+                    // 单步移动的参数取发送时的值
+                    _swSend.WriteLine(strLine == "<CMD=SingleMove>" ? strLine + Pair("SMStep", (int)SMStep) + Pair("SMAD", SMAD) : strLine);
+                }
+                _swSend.WriteLine("<CMD=Read>");
+                _swSend.Flush();
+                string strReply = _srReply.ReadLine();
+                if (strReply == null)
+                    throw new IOException("connection closed");
+                CommStatus = 1;
+                return strReply;
+            }
+            catch (Exception e) when (e is SocketException || e is IOException)
+            {
+                _tcpClient?.Close();
+                _tcpClient = null;
+                CommStatus = 0;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 把读回的每个数值写入同名属性, 并更新报警列表
+        /// </summary>
+        public void Receive(string strReply)
+        {
+            if (strReply == null)
+                return;
+            foreach (Match m in PairPattern.Matches(strReply))
+            {
+                string strName = m.Groups[1].Value;
+                var pi = GetType().GetProperty(strName);
+                if (pi == null || !pi.CanWrite)
+                    continue;
+                object oldValue = pi.GetValue(this);
+                pi.SetValue(this, Convert.ChangeType(m.Groups[2].Value, pi.PropertyType, CultureInfo.InvariantCulture));
+                if (!AlarmNames.Contains(strName) || Equals(oldValue, pi.GetValue(this)))
+                    continue;
+                if ((bool)pi.GetValue(this))
+                {
+                    AlmMsgLst.Add(new AlarmMessage { Message = strName, Appeared = DateTime.Now });
+                }
+                else
+                {
+                    AlarmMessage msg = AlmMsgLst.Last(a => a.Message == strName && !a.IsEliminated);
+                    msg.Eliminated = DateTime.Now;
+                    msg.IsEliminated = true;
+                }
+            }
+            AlmCount = AlarmNames.Count(strName => (bool)GetType().GetProperty(strName).GetValue(this));
+        }
+
+        private static string Pair(string strName, object value)
+        {
+            return "<" + strName + "=" + Convert.ToString(value, CultureInfo.InvariantCulture) + ">";
+        }
+
+        private void Queue(ref bool bFlag, string strLine)
+        {
+            if (bFlag)
+            {
+                DQ.Insert(strLine);
+                bFlag = false;
+            }
+        }
+
+        /// <summary>
+        /// 把各写入标志转为 DQ 中的行, 并清除标志
+        /// </summary>
+        private void QueueFlags()
+        {
+            Queue(ref SetPrfW, Pair("Prf", PrfW));
+            Queue(ref SetPwmW, Pair("Pwm", PwmW));
+            Queue(ref SetIdiW, Pair("Idi", IdiW));
+            Queue(ref SetIdiMaxW, Pair("IdiMax", IdiMaxW));
+            Queue(ref SetIdiAutoW, Pair("IdiAuto", IdiAutoW));
+            Queue(ref SetTk1SetW, Pair("Tk1Set", Tk1SetW));
+            Queue(ref SetTk2SetW, Pair("Tk2Set", Tk2SetW));
+            Queue(ref SetTevMinW, Pair("TevMin", TevMinW));
+            Queue(ref SetTevMaxW, Pair("TevMax", TevMaxW));
+            Queue(ref SetTlaSetW, Pair("TlaSet", TlaSetW));
+            Queue(ref SetTlaMinW, Pair("TlaMin", TlaMinW));
+            Queue(ref SetTlaMaxW, Pair("TlaMax", TlaMaxW));
+            Queue(ref SetTldW, Pair("TldSet", TldSetW));
+            Queue(ref SetTldMinW, Pair("TldMin", TldMinW));
+            Queue(ref SetTldMaxW, Pair("TldMax", TldMaxW));
+            Queue(ref SetTstartup, Pair("Tstartup", TstartupW));
+            Queue(ref SetFpl, Pair("Fpl", FplW));
+            Queue(ref SetMotorSta, Pair("MotorSta", MotorStaW));
+            if (SetPwr != 0)
+            {
+                DQ.Insert(Pair("Pwr", PwrW));
+                SetPwr = 0;
+            }
+
+            // 开关量: 从读回状态取反
+            Queue(ref SetDio, Pair("Dio", !Dio));
+            Queue(ref SetQsExt, Pair("QsExt", !QsExt));
+            Queue(ref SetQs, Pair("Qs", !Qs));
+            Queue(ref SetSht, Pair("Sht", !Sht));
+            Queue(ref SetMode, Pair("Mode", !Mode));
+            Queue(ref SetFps, Pair("Fps", Fps == 0 ? 1 : 0));
+            Queue(ref SetGateMode, Pair("GateMode", GateMode == 0 ? 1 : 0));
+            Queue(ref SetModuSel, Pair("ModuSel", ModuSel == 0 ? 1 : 0));
+            Queue(ref SetDeviceModeW, Pair("DeviceMode", DeviceMode == 0 ? 1 : 0));
+            Queue(ref SetRunModeW, Pair("RunMode", RunMode == 0 ? 1 : 0));
+
+            Queue(ref SetRst, "<CMD=Rst>");
+            Queue(ref BMoveF, "<CMD=MoveF>");
+            Queue(ref BMoveB, "<CMD=MoveB>");
+            Queue(ref BMotorZero, "<CMD=MotorZero>");
+            Queue(ref BMicroMoveF, "<CMD=MicroMoveF>" + Pair("Pul", Pul));
+            Queue(ref BMicroMoveB, "<CMD=MicroMoveB>" + Pair("Pul", Pul));
+
+            if (SetVerifyCode)
+            {
+                DQ.Insert(Pair("CtVerifyCode", string.Join(",", CtVerifyCode)));
+                SetVerifyCode = false;
+                IsCodeUpdated = true;
+            }
+            if (VerifyCodeStateClearTimer1 == VerifyCodeState.WaitforWriteDone)
+            {
+                DQ.Insert(Pair("ClearTimer1", string.Join(",", VerifyCodeClearTimer1)));
+                VerifyCodeStateClearTimer1 = VerifyCodeState.Initial;
+            }
+            if (VerifyCodeStateClearTimer2 == VerifyCodeState.WaitforWriteDone)
+            {
+                DQ.Insert(Pair("ClearTimer2", string.Join(",", VerifyCodeClearTimer2)));
+                VerifyCodeStateClearTimer2 = VerifyCodeState.Initial;
+            }
+        }
+        #endregion
 
     }
 }

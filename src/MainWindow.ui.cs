@@ -31,11 +31,27 @@ namespace ralletia
             Speed,
         }
 
+        private readonly Timer _tmComm = new Timer { AutoReset = false };
+
         public MainWindow()
         {
             InitializeComponent();
             ls.OpenParam();
             spStatus.DataContext = ls;
+
+            _tmComm.Interval = ls.CommDelay;
+            _tmComm.Elapsed += TmComm_Elapsed;
+            _tmComm.Start();
+        }
+
+        /// <summary>
+        /// 在定时器线程上通讯, 读回的数值在界面线程上写入 ls
+        /// </summary>
+        private void TmComm_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            string strReply = ls.Exchange(Properties.Settings.Default.LaserIp, Properties.Settings.Default.LaserPort);
+            Dispatcher.Invoke(() => ls.Receive(strReply));
+            _tmComm.Start();
         }
 
         private void BtnLogin_Click(object sender, RoutedEventArgs e)

@@ -12,5 +12,23 @@ namespace ralletia.Properties {
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string LaserIp {
+            get {
+                return ((string)(this["LaserIp"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("5020")]
+        public int LaserPort {
+            get {
+                return ((int)(this["LaserPort"]));
+            }
+        }
     }
 }
