@@ -50,7 +50,11 @@ namespace ralletia
         private void TmComm_Elapsed(object sender, ElapsedEventArgs e)
         {
             string strReply = ls.Exchange(Properties.Settings.Default.LaserIp, Properties.Settings.Default.LaserPort);
-            Dispatcher.Invoke(() => ls.Receive(strReply));
+            Dispatcher.Invoke(() =>
+            {
+                ls.Receive(strReply);
+                Advance();
+            });
             _tmComm.Start();
         }
 
@@ -101,6 +105,81 @@ namespace ralletia
         private static void ShowStartup()
         {
             new WinStartup { Owner = Application.Current.MainWindow }.ShowDialog();
+        }
+
+        private static DateTime m_dtStep;               // 当前步骤开始的时间
+
+        /// <summary>
+        /// 每次通讯后推进开机, 关机, 自检步骤; 标志在下次通讯时发出
+        /// </summary>
+        private static void Advance()
+        {
+            // 开关读回与目标不同时请求翻转, 相同时进入下一步
+            bool Reach(bool bRead, bool bWanted, ref bool bSet)
+            {
+                if (bRead != bWanted)
+                    bSet = true;
+                return bRead == bWanted;
+            }
+            bool Waited(float fSeconds) => (DateTime.Now - m_dtStep).TotalSeconds >= fSeconds;
+
+            bool bNext = false;
+            switch (m_lsrStartupStep)
+            {
+                case LsrStartupStep.ssDio:   bNext = Reach(ls.Dio, ls.ParamDio, ref ls.SetDio); break;
+                case LsrStartupStep.ssExt:   bNext = Reach(ls.QsExt, ls.ParamExt, ref ls.SetQsExt); break;
+                case LsrStartupStep.ssQs:    bNext = Reach(ls.Qs, ls.ParamQs, ref ls.SetQs); break;
+                case LsrStartupStep.ssSht:   bNext = Reach(ls.Sht, ls.ParamSht, ref ls.SetSht); break;
+                case LsrStartupStep.ssPwm:   bNext = ls.SetPwmW = true; break;
+                case LsrStartupStep.ssPrf:   bNext = ls.SetPrfW = true; break;
+                case LsrStartupStep.ssIp:    ls.IdiW = ls.ParamIp; bNext = ls.SetIdiW = true; break;
+                case LsrStartupStep.ssIpTh:  bNext = Waited(ls.ParamTip); break;
+                case LsrStartupStep.ssIdi:   ls.IdiW = ls.ParamIdi; bNext = ls.SetIdiW = true; break;
+                case LsrStartupStep.ssIdiTh: bNext = Waited(ls.ParamTidi); break;
+            }
+            if (bNext)
+            {
+                m_dtStep = DateTime.Now;
+                ls.StartupStep = (int)m_lsrStartupStep * 100 / 10;
+                m_lsrStartupStep = (m_lsrStartupStep == LsrStartupStep.ssIdiTh) ? LsrStartupStep.ssNull : m_lsrStartupStep + 1;
+            }
+
+            bNext = false;
+            switch (m_lsrShutdownStep)
+            {
+                case LsrShutdownStep.ssIdi: ls.IdiW = ls.ParamIdi; bNext = ls.SetIdiW = true; break;
+                case LsrShutdownStep.ssDio: bNext = Reach(ls.Dio, false, ref ls.SetDio); break;
+                case LsrShutdownStep.ssExt: bNext = Reach(ls.QsExt, false, ref ls.SetQsExt); break;
+                case LsrShutdownStep.ssQs:  bNext = Reach(ls.Qs, false, ref ls.SetQs); break;
+                case LsrShutdownStep.ssSht: bNext = Reach(ls.Sht, false, ref ls.SetSht); break;
+            }
+            if (bNext)
+            {
+                ls.StartupStep = (int)m_lsrShutdownStep * 100 / 5;
+                m_lsrShutdownStep = (m_lsrShutdownStep == LsrShutdownStep.ssSht) ? LsrShutdownStep.ssNull : m_lsrShutdownStep + 1;
+            }
+
+            bNext = false;
+            switch (m_lsrSelfTestStep)
+            {
+                case LsrSelfTestStep.ssQsExt:    bNext = Reach(ls.QsExt, true, ref ls.SetQsExt); break;
+                case LsrSelfTestStep.ssMode:     bNext = Reach(ls.Mode, true, ref ls.SetMode); break;
+                case LsrSelfTestStep.ssModeDone:
+                    // 只执行一次, 之后等待 WinStartup 的按钮置 ssModeOff
+                    if (ls.StartupStep != 100)
+                    {
+                        ls.IdiW = 0;
+                        ls.SetIdiW = true;
+                        ls.StartupStep = 100;
+                    }
+                    break;
+                case LsrSelfTestStep.ssModeOff:  bNext = Reach(ls.Mode, false, ref ls.SetMode); break;
+                case LsrSelfTestStep.ssQsExtOff: bNext = Reach(ls.QsExt, false, ref ls.SetQsExt); break;
+            }
+            if (bNext)
+            {
+                m_lsrSelfTestStep = (m_lsrSelfTestStep == LsrSelfTestStep.ssQsExtOff) ? LsrSelfTestStep.ssNull : m_lsrSelfTestStep + 1;
+            }
         }
         #endregion
 
