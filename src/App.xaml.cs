@@ -7,5 +7,10 @@ namespace ralletia
     /// </summary>
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            log4net.Config.XmlConfigurator.Configure();     // App.config 中的日志设置: 程序目录下的 ralletia.log
+            base.OnStartup(e);
+        }
     }
 }

@@ -106,6 +106,10 @@ namespace ralletia.pages
             bdTldMax.ValidationRules.Add(InSet30);
             txtTldMaxW.SetBinding(TextBox.TextProperty, bdTldMax);
 
+            // 预热时间
+            Binding bdTstartup = new Binding("TstartupW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
+            txtTstartupSetW.SetBinding(TextBox.TextProperty, bdTstartup);
+
             // 进气盘限制 最大
             Binding bdIdiMax = new Binding("IdiMaxW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             txtIdiMaxW.SetBinding(TextBox.TextProperty, bdIdiMax);

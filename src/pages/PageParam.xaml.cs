@@ -58,7 +58,7 @@ namespace ralletia.pages
             MainWindow.ls.ParamIdi = MainWindow.ls.IdiAuto;
             MainWindow.ls.ParamDio = MainWindow.ls.Dio;
             MainWindow.ls.ParamExt = MainWindow.ls.QsExt;
-            MainWindow.ls.ParamSht = MainWindow.ls.SetDio;
+            MainWindow.ls.ParamSht = MainWindow.ls.Sht;
             MainWindow.ls.ParamQs = MainWindow.ls.Qs;
         }
     }
