@@ -997,10 +997,11 @@ namespace ralletia
                 if (pi == null || !pi.CanWrite)
                     continue;
                 object oldValue = pi.GetValue(this);
-                pi.SetValue(this, Convert.ChangeType(m.Groups[2].Value, pi.PropertyType, CultureInfo.InvariantCulture));
-                if (!AlarmNames.Contains(strName) || Equals(oldValue, pi.GetValue(this)))
+                object newValue = Convert.ChangeType(m.Groups[2].Value, pi.PropertyType, CultureInfo.InvariantCulture);
+                pi.SetValue(this, newValue);
+                if (!AlarmNames.Contains(strName) || Equals(oldValue, newValue))
                     continue;
-                if ((bool)pi.GetValue(this))
+                if ((bool)newValue)
                 {
                     AlmMsgLst.Add(new AlarmMessage { Message = strName, Appeared = DateTime.Now });
                 }
