@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -14,18 +15,20 @@ namespace ralletia
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (_context == null || SynchronizationContext.Current == _context)
-                base.OnCollectionChanged(e);
-            else
-                _context.Send(_ => base.OnCollectionChanged(e), null);
+            Raise(() => base.OnCollectionChanged(e));
         }
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
+            Raise(() => base.OnPropertyChanged(e));
+        }
+
+        private void Raise(Action raise)
+        {
             if (_context == null || SynchronizationContext.Current == _context)
-                base.OnPropertyChanged(e);
+                raise();
             else
-                _context.Send(_ => base.OnPropertyChanged(e), null);
+                _context.Send(_ => raise(), null);
         }
     }
 }
