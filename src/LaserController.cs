@@ -908,10 +908,11 @@ namespace ralletia
         }
         public void OpenParam()
         {
+            XElement laser = null;
             try
             {
                 XDocument doc = XDocument.Load("./config.xml");
-                XElement laser = doc.Root.Element("laser");
+                laser = doc.Root.Element("laser");
                 ParamDio = (bool)laser.Element("Dio");
                 ParamExt = (bool)laser.Element("Ext");
                 ParamQs = (bool)laser.Element("Qs");
@@ -929,8 +930,9 @@ namespace ralletia
             }
             catch
             {
-                PwdEng = "123456";
-                PwdSu = "987654";
+                // 文件中没有的密码才用默认值, 某项参数出错不丢掉文件中的密码
+                PwdEng = (string)laser?.Element("eng") ?? "123456";
+                PwdSu = (string)laser?.Element("su") ?? "987654";
             }
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Xml.Linq;
 using ralletia;
 using Xunit;
 
@@ -35,6 +36,21 @@ namespace ralletia.Tests
             Assert.Equal(3f, opened.ParamTdec);
             Assert.Equal("eng-pwd", opened.StrPwdEng);
             Assert.Equal("su-pwd", opened.StrPwdSu);
+        }
+
+        [Fact]
+        public void ConfigLackingOneParameterKeepsItsPasswords()
+        {
+            new LaserController { PwdEng = "eng-pwd", PwdSu = "su-pwd" }.SaveParam();
+            XDocument doc = XDocument.Load("./config.xml");
+            doc.Root.Element("laser").Element("Tdec").Remove();
+            doc.Save("./config.xml");
+
+            LaserController ls = new LaserController();
+            ls.OpenParam();
+
+            Assert.Equal("eng-pwd", ls.StrPwdEng);
+            Assert.Equal("su-pwd", ls.StrPwdSu);
         }
 
         [Theory]
