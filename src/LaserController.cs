@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -901,8 +902,8 @@ namespace ralletia
             laser.SetElementValue("Tip", ParamTip);
             laser.SetElementValue("Tacc", ParamTacc);
             laser.SetElementValue("Tdec", ParamTdec);
-            laser.SetElementValue("eng", PwdEng);
-            laser.SetElementValue("su", PwdSu);
+            laser.SetElementValue("eng", HashPwd(PwdEng));
+            laser.SetElementValue("su", HashPwd(PwdSu));
             ralletia.Add(laser);
             ralletia.Save("./config.xml");
         }
@@ -934,6 +935,33 @@ namespace ralletia
                 PwdEng = (string)laser?.Element("eng") ?? "123456";
                 PwdSu = (string)laser?.Element("su") ?? "987654";
             }
+        }
+
+        private const string PwdHashHead = "PBKDF2$";
+        private const int PwdHashIterations = 100000;
+
+        /// <summary>
+        /// 密码以加盐 PBKDF2 散列写入文件; 已是散列的原样返回
+        /// </summary>
+        private static string HashPwd(string strPwd)
+        {
+            if (strPwd == null || strPwd.StartsWith(PwdHashHead))
+                return strPwd;
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(strPwd, salt, PwdHashIterations, HashAlgorithmName.SHA256, 32);
+            return PwdHashHead + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash);
+        }
+
+        /// <summary>
+        /// 输入的密码是否与保存的相符; 旧文件与默认值中的明文密码直接比较
+        /// </summary>
+        public static bool PwdMatch(string strStored, string strPwd)
+        {
+            if (strStored == null || !strStored.StartsWith(PwdHashHead))
+                return strStored == strPwd;
+            string[] parts = strStored.Split('$');
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(strPwd, Convert.FromBase64String(parts[1]), PwdHashIterations, HashAlgorithmName.SHA256, 32);
+            return CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[2]));
         }
 
         #region 通讯

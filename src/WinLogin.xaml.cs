@@ -25,13 +25,13 @@ namespace ralletia
             }
             // The engineer password is checked first, so if both passwords are equal the user gets
             // the engineer level.
-            if (MainWindow.ls.StrPwdEng == pwdNow.Password)
+            if (LaserController.PwdMatch(MainWindow.ls.StrPwdEng, pwdNow.Password))
             {
                 MainWindow.ls.UserLevel = UsrLvl.ulEng;
                 MainWindow.RetryTimes   = 0;
                 Close();
             }
-            else if (MainWindow.ls.StrPwdSu == pwdNow.Password)
+            else if (LaserController.PwdMatch(MainWindow.ls.StrPwdSu, pwdNow.Password))
             {
                 MainWindow.ls.UserLevel = UsrLvl.ulSu;
                 MainWindow.RetryTimes = 0;

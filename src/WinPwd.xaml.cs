@@ -42,7 +42,7 @@ namespace ralletia
         {
             // Only a matching old password lets the new one be accepted; an empty new password is
             // allowed.
-            if (StrPwdOrg == pwdOld.Password)
+            if (LaserController.PwdMatch(StrPwdOrg, pwdOld.Password))
             {
                 if (pwdNew.Password == pwdNew2.Password)
                 {

@@ -18,6 +18,9 @@ namespace ralletia.Tests
                 PwdEng = "eng-pwd", PwdSu = "su-pwd",
             };
             saved.SaveParam();
+            string strFile = File.ReadAllText("./config.xml");
+            Assert.DoesNotContain("eng-pwd", strFile);
+            Assert.DoesNotContain("su-pwd", strFile);
 
             LaserController opened = new LaserController();
             opened.OpenParam();
@@ -34,8 +37,9 @@ namespace ralletia.Tests
             Assert.Equal(8f, opened.ParamTip);
             Assert.Equal(2f, opened.ParamTacc);
             Assert.Equal(3f, opened.ParamTdec);
-            Assert.Equal("eng-pwd", opened.StrPwdEng);
-            Assert.Equal("su-pwd", opened.StrPwdSu);
+            Assert.True(LaserController.PwdMatch(opened.StrPwdEng, "eng-pwd"));
+            Assert.True(LaserController.PwdMatch(opened.StrPwdSu, "su-pwd"));
+            Assert.False(LaserController.PwdMatch(opened.StrPwdSu, "eng-pwd"));
         }
 
         [Fact]
@@ -49,8 +53,23 @@ namespace ralletia.Tests
             LaserController ls = new LaserController();
             ls.OpenParam();
 
-            Assert.Equal("eng-pwd", ls.StrPwdEng);
-            Assert.Equal("su-pwd", ls.StrPwdSu);
+            Assert.True(LaserController.PwdMatch(ls.StrPwdEng, "eng-pwd"));
+            Assert.True(LaserController.PwdMatch(ls.StrPwdSu, "su-pwd"));
+        }
+
+        [Fact]
+        public void PlainPasswordsOfAnOlderConfigStillMatch()
+        {
+            new LaserController().SaveParam();
+            XDocument doc = XDocument.Load("./config.xml");
+            doc.Root.Element("laser").SetElementValue("eng", "eng-pwd");
+            doc.Save("./config.xml");
+
+            LaserController ls = new LaserController();
+            ls.OpenParam();
+
+            Assert.True(LaserController.PwdMatch(ls.StrPwdEng, "eng-pwd"));
+            Assert.False(LaserController.PwdMatch(ls.StrPwdEng, "su-pwd"));
         }
 
         [Theory]
