@@ -886,7 +886,6 @@ namespace ralletia
         }
         public void SaveParam()
         {
-            XDocument doc = new XDocument();
             XElement ralletia = new XElement("miberen");
             ralletia.SetElementValue("ver", "1.0.18.803");
             XElement laser = new XElement("laser");
@@ -918,14 +917,14 @@ namespace ralletia
                 ParamExt = (bool)laser.Element("Ext");
                 ParamQs = (bool)laser.Element("Qs");
                 ParamSht = (bool)laser.Element("Sht");
-                ParamIdi = (float)(float)laser.Element("Idi");
-                ParamIp = (float)(float)laser.Element("Ip");
-                ParamIacc = (float)(float)laser.Element("Iacc");
-                ParamIdec = (float)(float)laser.Element("Idec");
-                ParamTidi = (float)(float)laser.Element("Tidi");
-                ParamTip = (float)(float)laser.Element("Tip");
-                ParamTacc = (float)(float)laser.Element("Tacc");
-                ParamTdec = (float)(float)laser.Element("Tdec");
+                ParamIdi = (float)laser.Element("Idi");
+                ParamIp = (float)laser.Element("Ip");
+                ParamIacc = (float)laser.Element("Iacc");
+                ParamIdec = (float)laser.Element("Idec");
+                ParamTidi = (float)laser.Element("Tidi");
+                ParamTip = (float)laser.Element("Tip");
+                ParamTacc = (float)laser.Element("Tacc");
+                ParamTdec = (float)laser.Element("Tdec");
                 PwdEng = (string)laser.Element("eng");
                 PwdSu = (string)laser.Element("su");
             }
