@@ -25,7 +25,7 @@ namespace ralletia.pages
 
             // 给文本框 增加 数据校验
             // 光照时间
-            InputRangeRuleF IrLa = new InputRangeRuleF() { Min = (float)1.0, Max = (float)150.0 };
+            InputRangeRuleF IrLa = new InputRangeRuleF() { Min = 1, Max = 150 };
             // The value reaches MainWindow.ls only when the box loses focus and the rule passes.
             // The Set button only raises a flag, so it sends whatever value was last accepted.
             Binding bdLa = new Binding("PrfW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
@@ -33,36 +33,36 @@ namespace ralletia.pages
             txtPrfW.SetBinding(TextBox.TextProperty, bdLa);
 
             // 光照能量
-            InputRangeRuleF IrLp = new InputRangeRuleF() { Min = (float)10.0, Max = (float)100.0 };
+            InputRangeRuleF IrLp = new InputRangeRuleF() { Min = 10, Max = 100 };
             Binding bdLp = new Binding("PwmW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             bdLp.ValidationRules.Add(IrLp);
             txtPwmW.SetBinding(TextBox.TextProperty, bdLp);
 
             // 光照间隔
-            InputRangeRuleF IdiSet = new InputRangeRuleF() { Min = (float)0.0, Max = (float)50.0 };
+            InputRangeRuleF IdiSet = new InputRangeRuleF() { Min = 0, Max = 50 };
             Binding bdIdiSet = new Binding("IdiW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             bdIdiSet.ValidationRules.Add(IdiSet);
             txtIdiW.SetBinding(TextBox.TextProperty, bdIdiSet);
 
             // 探针读数调整
-            InputRangeRuleF InSet = new InputRangeRuleF() { Min = (float)1.0, Max = (float)50.0 };
+            InputRangeRuleF InSet = new InputRangeRuleF() { Min = 1, Max = 50 };
             // These range rules are shared by several bindings below. Changing one range changes
             // every field that uses it.
-            InputRangeRuleF InSet30 = new InputRangeRuleF() { Min = (float)10.0, Max = (float)50.0 };
-            InputRangeRuleF InSet60 = new InputRangeRuleF() { Min = (float)10.0, Max = (float)65.0 };
+            InputRangeRuleF InSet30 = new InputRangeRuleF() { Min = 10, Max = 50 };
+            InputRangeRuleF InSet60 = new InputRangeRuleF() { Min = 10, Max = 65 };
             // The TLA and TLD set-points both use 15–50.
-            InputRangeRuleF InTla = new InputRangeRuleF() { Min = (float)15.0, Max = (float)50.0 };          
+            InputRangeRuleF InTla = new InputRangeRuleF() { Min = 15, Max = 50 };          
 
             // 探针1设定值
             Binding bdTk1Set = new Binding("Tk1SetW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             // Probe 1 accepts 35–60, while probe 2 accepts 30–60.
-            InputRangeRuleF InSet50 = new InputRangeRuleF() { Min = (float)35.0, Max = (float)60.0 };
+            InputRangeRuleF InSet50 = new InputRangeRuleF() { Min = 35, Max = 60 };
             bdTk1Set.ValidationRules.Add(InSet50);
             txtTk1SetW.SetBinding(TextBox.TextProperty, bdTk1Set);
 
             // 探针2设定值
             Binding bdTk2Set = new Binding("Tk2SetW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            InputRangeRuleF InSet34 = new InputRangeRuleF() { Min = (float)30.0, Max = (float)60.0 };
+            InputRangeRuleF InSet34 = new InputRangeRuleF() { Min = 30, Max = 60 };
             bdTk2Set.ValidationRules.Add(InSet34);
             txtTk2SetW.SetBinding(TextBox.TextProperty, bdTk2Set);
 
@@ -121,20 +121,20 @@ namespace ralletia.pages
             // 标准光照强度
             Binding bdFpl = new Binding("FplW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             // The light intensity uses the U rule with a range of 0–100.
-            InputRangeRuleU Fpl = new InputRangeRuleU() { Min = (float)0.0, Max = (float)100.0 };
+            InputRangeRuleU Fpl = new InputRangeRuleU() { Min = 0, Max = 100 };
             bdFpl.ValidationRules.Add(Fpl);
             txtFplW.SetBinding(TextBox.TextProperty, bdFpl);
 
             // 手动移动棋盘步数
             Binding bdPul = new Binding("Pul") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             // The step count for a manual move is limited to 1–328.
-            InputRangeRuleU pul = new InputRangeRuleU() { Min = (float)1.0, Max = (float)328.0 };
+            InputRangeRuleU pul = new InputRangeRuleU() { Min = 1, Max = 328 };
             bdPul.ValidationRules.Add(pul);
             txtPulW.SetBinding(TextBox.TextProperty, bdPul);
 
             // 电机状态 msg index
             Binding bdMsgIndx = new Binding("MotorStaIndx");
-            InputRangeRuleU MsgIndx = new InputRangeRuleU() { Min = (float)0.0, Max = (float)12.0 };
+            InputRangeRuleU MsgIndx = new InputRangeRuleU() { Min = 0, Max = 12 };
             bdMsgIndx.ValidationRules.Add(MsgIndx);
             txtMotorStaIndx.SetBinding(TextBox.TextProperty, bdMsgIndx);
         }
@@ -192,11 +192,10 @@ namespace ralletia.pages
             if (false == MainWindow.ls.IsCodeUpdated)
             {
                 WriteVerify wv = new WriteVerify();
-                bool dialogResult = true;
                 // ShowDialog returns a nullable bool. Comparing it with true treats both Cancel
                 // (false) and a closed window with no result (null) as not accepted, so the code
                 // is copied only on OK.
-                if (dialogResult == wv.ShowDialog())
+                if (wv.ShowDialog() == true)
                 {
                     // Only CtVerifyCode.Length bytes are copied. The dialog's VerifyCode array
                     // must be at least that long, or Array.Copy throws.
@@ -217,8 +216,7 @@ namespace ralletia.pages
             if (false == MainWindow.ls.IsCodeUpdated)
             {
                 WriteVerify wv = new WriteVerify();
-                bool dialogResult = true;
-                if (dialogResult == wv.ShowDialog())
+                if (wv.ShowDialog() == true)
                 {
                     Array.Copy(wv.VerifyCode, 0, MainWindow.ls.CtVerifyCode, 0, MainWindow.ls.CtVerifyCode.Length);
                     MainWindow.ls.SetVerifyCode = true;
@@ -387,9 +385,9 @@ namespace ralletia.pages
         // 移动棋盘
         private void BtnMoveF_Click(object sender, RoutedEventArgs e)
         {
-            // Stage motion is requested only when m_muSet is 0. Otherwise the click does nothing,
-            // and no command is queued.
-            if (0 == MainWindow.m_muSet)
+            // Stage motion is requested only when m_muSet is muIdle. Otherwise the click does
+            // nothing, and no command is queued.
+            if (MoveUpdate.muIdle == MainWindow.m_muSet)
             {
                 MainWindow.ls.BMoveF = true;
             }
@@ -397,7 +395,7 @@ namespace ralletia.pages
 
         private void BtnMoveB_Click(object sender, RoutedEventArgs e)
         {
-            if (0 == MainWindow.m_muSet)
+            if (MoveUpdate.muIdle == MainWindow.m_muSet)
             {
                 MainWindow.ls.BMoveB = true;
             }
@@ -405,7 +403,7 @@ namespace ralletia.pages
 
         private void BtnMotorZero_Click(object sender, RoutedEventArgs e)
         {
-            if (0 == MainWindow.m_muSet)
+            if (MoveUpdate.muIdle == MainWindow.m_muSet)
             {
                 MainWindow.ls.BMotorZero = true;
             }
@@ -415,7 +413,7 @@ namespace ralletia.pages
         private void BtnMicroMoveSetP_Click(object sender, RoutedEventArgs e)
         {
             // Fine adjustment uses the same m_muSet gate as coarse moves.
-            if (0 == MainWindow.m_muSet)
+            if (MoveUpdate.muIdle == MainWindow.m_muSet)
             {
                 MainWindow.ls.BMicroMoveF = true;
             }
@@ -423,7 +421,7 @@ namespace ralletia.pages
 
         private void BtnMicroMoveSetN_Click(object sender, RoutedEventArgs e)
         {
-            if (0 == MainWindow.m_muSet)
+            if (MoveUpdate.muIdle == MainWindow.m_muSet)
             {
                 MainWindow.ls.BMicroMoveB = true;
             }
@@ -515,8 +513,7 @@ namespace ralletia.pages
             if (VerifyCodeState.Initial == MainWindow.ls.VerifyCodeStateClearTimer1)
             {
                 WriteVerify wv = new WriteVerify();
-                bool dialogResult = true;
-                if (dialogResult == wv.ShowDialog())
+                if (wv.ShowDialog() == true)
                 {
                     Array.Copy(wv.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer1, 0, MainWindow.ls.VerifyCodeClearTimer1.Length);
                     // Moving out of Initial blocks further dialogs until the state returns to Initial.
@@ -532,8 +529,7 @@ namespace ralletia.pages
             if (VerifyCodeState.Initial == MainWindow.ls.VerifyCodeStateClearTimer2)
             {
                 WriteVerify wv = new WriteVerify();
-                bool dialogResult = true;
-                if (dialogResult == wv.ShowDialog())
+                if (wv.ShowDialog() == true)
                 {
                     Array.Copy(wv.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer2, 0, MainWindow.ls.VerifyCodeClearTimer2.Length);
                     MainWindow.ls.VerifyCodeStateClearTimer2 = VerifyCodeState.WaitforWriteDone;
