@@ -45,45 +45,45 @@ namespace ralletia.pages
             txtIdiW.SetBinding(TextBox.TextProperty, bdIdiSet);
 
             // 探针读数调整
-            InputRangeRuleF InSet = new InputRangeRuleF() { Min = 1, Max = 50 };
+            InputRangeRuleF InMin = new InputRangeRuleF() { Min = 1, Max = 50 };
             // These range rules are shared by several bindings below. Changing one range changes
             // every field that uses it.
-            InputRangeRuleF InSet30 = new InputRangeRuleF() { Min = 10, Max = 50 };
-            InputRangeRuleF InSet60 = new InputRangeRuleF() { Min = 10, Max = 65 };
+            InputRangeRuleF InTldMax = new InputRangeRuleF() { Min = 10, Max = 50 };
+            InputRangeRuleF InMax = new InputRangeRuleF() { Min = 10, Max = 65 };
             // The TLA and TLD set-points both use 15–50.
             InputRangeRuleF InTla = new InputRangeRuleF() { Min = 15, Max = 50 };          
 
             // 探针1设定值
             Binding bdTk1Set = new Binding("Tk1SetW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
             // Probe 1 accepts 35–60, while probe 2 accepts 30–60.
-            InputRangeRuleF InSet50 = new InputRangeRuleF() { Min = 35, Max = 60 };
-            bdTk1Set.ValidationRules.Add(InSet50);
+            InputRangeRuleF InTk1Set = new InputRangeRuleF() { Min = 35, Max = 60 };
+            bdTk1Set.ValidationRules.Add(InTk1Set);
             txtTk1SetW.SetBinding(TextBox.TextProperty, bdTk1Set);
 
             // 探针2设定值
             Binding bdTk2Set = new Binding("Tk2SetW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            InputRangeRuleF InSet34 = new InputRangeRuleF() { Min = 30, Max = 60 };
-            bdTk2Set.ValidationRules.Add(InSet34);
+            InputRangeRuleF InTk2Set = new InputRangeRuleF() { Min = 30, Max = 60 };
+            bdTk2Set.ValidationRules.Add(InTk2Set);
             txtTk2SetW.SetBinding(TextBox.TextProperty, bdTk2Set);
 
             // TEV 限制 最小
             Binding bdTevMin = new Binding("TevMinW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            bdTevMin.ValidationRules.Add(InSet);
+            bdTevMin.ValidationRules.Add(InMin);
             txtTevMinW.SetBinding(TextBox.TextProperty, bdTevMin);
 
             // TLA 限制 最小
             Binding bdTlaMin = new Binding("TlaMinW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            bdTlaMin.ValidationRules.Add(InSet);
+            bdTlaMin.ValidationRules.Add(InMin);
             txtTlaMinW.SetBinding(TextBox.TextProperty, bdTlaMin);
 
             // TEV 限制 最大
             Binding bdTevMax = new Binding("TevMaxW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            bdTevMax.ValidationRules.Add(InSet60);
+            bdTevMax.ValidationRules.Add(InMax);
             txtTevMaxW.SetBinding(TextBox.TextProperty, bdTevMax);
 
             // TLA 限制 最大
             Binding bdTlaMax = new Binding("TlaMaxW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            bdTlaMax.ValidationRules.Add(InSet60);
+            bdTlaMax.ValidationRules.Add(InMax);
             txtTlaMaxW.SetBinding(TextBox.TextProperty, bdTlaMax);
 
             // TLA 设定值
@@ -98,12 +98,12 @@ namespace ralletia.pages
 
             // TLD 限制 最小
             Binding bdTldMin = new Binding("TldMinW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            bdTldMin.ValidationRules.Add(InSet);
+            bdTldMin.ValidationRules.Add(InMin);
             txtTldMinW.SetBinding(TextBox.TextProperty, bdTldMin);
 
             // TLD 限制 最大
             Binding bdTldMax = new Binding("TldMaxW") { Source = MainWindow.ls, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus };
-            bdTldMax.ValidationRules.Add(InSet30);
+            bdTldMax.ValidationRules.Add(InTldMax);
             txtTldMaxW.SetBinding(TextBox.TextProperty, bdTldMax);
 
             // 预热时间
