@@ -24,77 +24,77 @@ namespace ralletia.pages
             // DataContext.
             spMain.DataContext = MainWindow.ls;
 
-            InputRangeRuleF r1 = new InputRangeRuleF
+            InputRangeRuleF irPrfW = new InputRangeRuleF
             {
                 Min = 1,
                 Max = 150
             };
-            Binding b1 = new Binding("PrfW")
+            Binding bdPrfW = new Binding("PrfW")
             {
                 Source = MainWindow.ls,
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
             };
-            b1.ValidationRules.Add(r1);
-            txtPrfW.SetBinding(TextBox.TextProperty, b1);
+            bdPrfW.ValidationRules.Add(irPrfW);
+            txtPrfW.SetBinding(TextBox.TextProperty, bdPrfW);
 
-            Binding b2 = new Binding("PwmW")
+            Binding bdPwmW = new Binding("PwmW")
             {
                 Source = MainWindow.ls,
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
             };
-            InputRangeRuleF r2 = new InputRangeRuleF
+            InputRangeRuleF irPwmW = new InputRangeRuleF
             {
                 Min = 10,
                 Max = 100
             };
-            b2.ValidationRules.Add(r2);
-            txtPwmW.SetBinding(TextBox.TextProperty, b2);
+            bdPwmW.ValidationRules.Add(irPwmW);
+            txtPwmW.SetBinding(TextBox.TextProperty, bdPwmW);
 
-            Binding b3 = new Binding("IdiW")
+            Binding bdIdiW = new Binding("IdiW")
             {
                 Source = MainWindow.ls,
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
             };
-            InputRangeRuleF r3 = new InputRangeRuleF
+            InputRangeRuleF irIdiW = new InputRangeRuleF
             {
                 Min = 0,
                 Max = 50
             };
-            b3.ValidationRules.Add(r3);
-            txtIdiW.SetBinding(TextBox.TextProperty, b3);
+            bdIdiW.ValidationRules.Add(irIdiW);
+            txtIdiW.SetBinding(TextBox.TextProperty, bdIdiW);
 
             // No range rule is attached here, so only type conversion limits what reaches
             // IdiAutoW.
-            Binding b4 = new Binding("IdiAutoW")
+            Binding bdIdiAutoW = new Binding("IdiAutoW")
             {
                 Source = MainWindow.ls,
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
             };
-            txtIdiAutoW.SetBinding(TextBox.TextProperty, b4);
+            txtIdiAutoW.SetBinding(TextBox.TextProperty, bdIdiAutoW);
 
-            InputRangeRuleU r12 = new InputRangeRuleU
+            InputRangeRuleU irFplW = new InputRangeRuleU
             {
                 Min = 0,
                 Max = 100
             };
-            Binding b11 = new Binding("FplW")
+            Binding bdFplW = new Binding("FplW")
             {
                 Source = MainWindow.ls,
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
             };
-            b11.ValidationRules.Add(r12);
-            txtFplW.SetBinding(TextBox.TextProperty, b11);
+            bdFplW.ValidationRules.Add(irFplW);
+            txtFplW.SetBinding(TextBox.TextProperty, bdFplW);
 
-            InputRangeRuleU r13 = new InputRangeRuleU
+            InputRangeRuleU irMotorStaIndx = new InputRangeRuleU
             {
                 Min = 0,
                 Max = 12
             };
             // Without a Source this resolves against spMain's DataContext, which is ls. Indices
             // outside 0..12 stay in the box and never reach MotorStaIndx.
-            Binding b13 = new Binding("MotorStaIndx");
-            b13.ValidationRules.Add(r13);
-            txtMotorStaIndx.SetBinding(TextBox.TextProperty, b13);
+            Binding bdMotorStaIndx = new Binding("MotorStaIndx");
+            bdMotorStaIndx.ValidationRules.Add(irMotorStaIndx);
+            txtMotorStaIndx.SetBinding(TextBox.TextProperty, bdMotorStaIndx);
         }
 
 
@@ -126,10 +126,10 @@ namespace ralletia.pages
         {
             if (!MainWindow.ls.IsCodeUpdated)
             {
-                WriteVerify winFtr = new WriteVerify();
-                if (winFtr.ShowDialog() == true)
+                WriteVerify wv = new WriteVerify();
+                if (wv.ShowDialog() == true)
                 {
-                    Array.Copy(winFtr.VerifyCode, 0, MainWindow.ls.CtVerifyCode, 0, MainWindow.ls.CtVerifyCode.Length);
+                    Array.Copy(wv.VerifyCode, 0, MainWindow.ls.CtVerifyCode, 0, MainWindow.ls.CtVerifyCode.Length);
                     MainWindow.ls.SetVerifyCode = true;
                 }
             }
@@ -144,10 +144,10 @@ namespace ralletia.pages
         {
             if (!MainWindow.ls.IsCodeUpdated)
             {
-                WriteVerify winFtr = new WriteVerify();
-                if (winFtr.ShowDialog() == true)
+                WriteVerify wv = new WriteVerify();
+                if (wv.ShowDialog() == true)
                 {
-                    Array.Copy(winFtr.VerifyCode, 0, MainWindow.ls.CtVerifyCode, 0, MainWindow.ls.CtVerifyCode.Length);
+                    Array.Copy(wv.VerifyCode, 0, MainWindow.ls.CtVerifyCode, 0, MainWindow.ls.CtVerifyCode.Length);
                     MainWindow.ls.SetVerifyCode = true;
                 }
             }
@@ -373,16 +373,16 @@ namespace ralletia.pages
         /// </summary>
         private void BtnChangePwd_Click(object sender, RoutedEventArgs e)
         {
-            WinPwd winFtr = new WinPwd
+            WinPwd wp = new WinPwd
             {
                 Title = "修改管理员密码",
                 StrPwdOrg = MainWindow.ls.StrPwdSu
             };
 
-            winFtr.ShowDialog();
-            if (winFtr.Passed)
+            wp.ShowDialog();
+            if (wp.Passed)
             {
-                MainWindow.ls.StrPwdSu = winFtr.StrPwdNew;
+                MainWindow.ls.StrPwdSu = wp.StrPwdNew;
                 MainWindow.ls.SaveParam();
             }
         }
@@ -395,10 +395,10 @@ namespace ralletia.pages
         {
             if (MainWindow.ls.VerifyCodeStateClearTimer1 == VerifyCodeState.Initial)
             {
-                WriteVerify winFtr = new WriteVerify();
-                if (winFtr.ShowDialog() == true)
+                WriteVerify wv = new WriteVerify();
+                if (wv.ShowDialog() == true)
                 {
-                    Array.Copy(winFtr.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer1, 0, MainWindow.ls.VerifyCodeClearTimer1.Length);
+                    Array.Copy(wv.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer1, 0, MainWindow.ls.VerifyCodeClearTimer1.Length);
                     MainWindow.ls.VerifyCodeStateClearTimer1 = VerifyCodeState.WaitforWriteDone;
                 }
             }
@@ -411,10 +411,10 @@ namespace ralletia.pages
         {
             if (MainWindow.ls.VerifyCodeStateClearTimer2 == VerifyCodeState.Initial)
             {
-                WriteVerify winFtr = new WriteVerify();
-                if (winFtr.ShowDialog() == true)
+                WriteVerify wv = new WriteVerify();
+                if (wv.ShowDialog() == true)
                 {
-                    Array.Copy(winFtr.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer2, 0, MainWindow.ls.VerifyCodeClearTimer2.Length);
+                    Array.Copy(wv.VerifyCode, 0, MainWindow.ls.VerifyCodeClearTimer2, 0, MainWindow.ls.VerifyCodeClearTimer2.Length);
                     MainWindow.ls.VerifyCodeStateClearTimer2 = VerifyCodeState.WaitforWriteDone;
                 }
             }
