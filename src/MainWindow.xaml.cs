@@ -140,7 +140,7 @@ namespace ralletia
             if (bNext)
             {
                 m_dtStep = DateTime.Now;
-                ls.StartupStep = (int)m_lsrStartupStep * 100 / 10;
+                ls.StartupStep = (int)m_lsrStartupStep * 100 / (int)LsrStartupStep.ssIdiTh;
                 m_lsrStartupStep = (m_lsrStartupStep == LsrStartupStep.ssIdiTh) ? LsrStartupStep.ssNull : m_lsrStartupStep + 1;
             }
 
@@ -155,7 +155,7 @@ namespace ralletia
             }
             if (bNext)
             {
-                ls.StartupStep = (int)m_lsrShutdownStep * 100 / 5;
+                ls.StartupStep = (int)m_lsrShutdownStep * 100 / (int)LsrShutdownStep.ssSht;
                 m_lsrShutdownStep = (m_lsrShutdownStep == LsrShutdownStep.ssSht) ? LsrShutdownStep.ssNull : m_lsrShutdownStep + 1;
             }
 

@@ -24,7 +24,7 @@ namespace ralletia.pages
         /// </summary>
         private void BtnPower_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.ls.SysSte == (SYSTEM_STE.PREPARE_OVER) || MainWindow.ls.SysSte == (SYSTEM_STE.SHUTDOWNING))
+            if (MainWindow.ls.SysSte == SYSTEM_STE.PREPARE_OVER || MainWindow.ls.SysSte == SYSTEM_STE.SHUTDOWNING)
             {
                 MainWindow.ls.PwrW = 1;
                 MainWindow.ls.SetPwr = 2;
