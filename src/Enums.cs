@@ -1,14 +1,3 @@
-using System.IO; // StreamReader
-using System.Net.NetworkInformation;
-using System.Net.Sockets; // TCPClient
-using System.Timers;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-
-
-using ralletia.pages;
-
 namespace ralletia
 {
     public enum VerifyCodeState
